@@ -307,7 +307,13 @@ namespace MiotoBlazorClient.Pages
             form.AddAttribute(213, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(SaveEditPanel)));
             form.AddContent(214, "保存");
             form.CloseElement();
-            form.AddMarkupContent(215, "<a class=\"btn btn-secondary\" href=\"config/panellist/\">キャンセル</a>\r\n");
+            // The link alone leaves a new panel's form up, since its URL is the list's already.
+            form.OpenElement(215, "a");
+            form.AddAttribute(216, "class", "btn btn-secondary");
+            form.AddAttribute(217, "href", "config/panellist/");
+            form.AddAttribute(218, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CancelEditPanel));
+            form.AddContent(219, "キャンセル");
+            form.CloseElement();
         }
 
         // 削除確認
