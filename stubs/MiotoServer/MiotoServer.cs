@@ -6,7 +6,8 @@ public static class MiotoServer
 {
     public static WebApplication Create(string[] args)
     {
-        var builder = WebApplication.CreateBuilder(args);
+        // Named, so that the static web assets are found when the tests start it in their process too.
+        var builder = WebApplication.CreateBuilder(new WebApplicationOptions() { Args = args, ApplicationName = "MiotoServer" });
         builder.WebHost.UseStaticWebAssets();
         var app = builder.Build();
 
