@@ -1,5 +1,4 @@
 using Bunit;
-using Microsoft.AspNetCore.Components.Web;
 using MiotoBlazorClient.Pages;
 using MiotoBlazorCommon.Struct;
 
@@ -14,13 +13,6 @@ namespace MiotoBlazorClient.Tests
             var cut = Render<ConfigPanelList>(p => p.Add(c => c.mode, mode).Add(c => c.id, id));
             cut.WaitForAssertion(() => Assert.DoesNotContain("設定情報を取得しています", cut.Markup));
             return cut;
-        }
-
-        static Task Press(IRenderedComponent<ConfigPanelList> cut, string text, string row = null)
-        {
-            var buttons = cut.FindAll(row == null ? "button, a" : "tr").Where(e => row == null || e.TextContent.Contains(row))
-                .SelectMany(e => row == null ? new[] { e } : e.QuerySelectorAll("button").ToArray());
-            return buttons.First(b => b.TextContent == text).ClickAsync(new MouseEventArgs());
         }
 
         static async Task<ConfigCtPanel> ServerPanel(string name)

@@ -1,5 +1,4 @@
 using Bunit;
-using Microsoft.AspNetCore.Components.Web;
 using MiotoBlazorClient.Pages;
 using MiotoBlazorCommon.Struct;
 
@@ -12,12 +11,6 @@ namespace MiotoBlazorClient.Tests
             var cut = Render<ConfigTweLite>(p => p.Add(c => c.mode, "TWE_EDIT").Add(c => c.id, id));
             cut.WaitForElement("#tsvLines");
             return cut;
-        }
-
-        static Task Press(IRenderedComponent<ConfigTweLite> cut, string text, string row = null)
-        {
-            var scope = row == null ? cut.FindAll("button") : cut.FindAll("h5 + table tbody tr").First(r => r.TextContent.Contains(row)).QuerySelectorAll("button");
-            return scope.First(b => b.TextContent == text).ClickAsync(new MouseEventArgs());
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using Bunit;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using MiotoBlazorCommon.Struct;
 using System.Net.Http.Json;
@@ -28,6 +29,15 @@ namespace MiotoBlazorClient.Tests
         {
             Services.AddSingleton<NavigationManager>(Nav);
             Services.AddSingleton(new HttpClient());
+        }
+
+        /// <summary>
+        /// Clicks the button or link with the text, in the last table row holding rowText if one is given.
+        /// </summary>
+        protected static Task Press<T>(IRenderedComponent<T> cut, string text, string rowText = null) where T : IComponent
+        {
+            var scope = rowText == null ? cut.FindAll("button, a") : cut.FindAll("tr").Last(r => r.TextContent.Contains(rowText)).QuerySelectorAll("button");
+            return scope.First(b => b.TextContent == text).ClickAsync(new MouseEventArgs());
         }
 
         /// <summary>
