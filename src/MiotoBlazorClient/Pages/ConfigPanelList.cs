@@ -398,7 +398,7 @@ namespace MiotoBlazorClient.Pages
                     index = config.listCtPanel2Index.Max(q => q.index);
                     index += 10;
                 }
-                config.listCtPanel2Index.Add(new CtPanel2Index() { index = DateTime.Now.Ticks, panel = editPanel });
+                config.listCtPanel2Index.Add(new CtPanel2Index() { index = index, panel = editPanel });
             }
             else
             {

@@ -99,7 +99,7 @@ namespace MiotoBlazorClient.Pages
         {
             //元データを変更
             ConfigTwe twe = config.listTwe.Where(q => q.mac == editTwe.mac).FirstOrDefault();
-            if(twe.mac != 0)
+            if(twe != null && twe.mac != 0)
             {
                 ConfigTwe.Copy(editTwe, twe);
             }
