@@ -129,8 +129,8 @@ namespace MiotoBlazorClient.Pages
         private void BuildEditForm(RenderTreeBuilder builder)
         {
             builder.OpenComponent<EditForm>(100);
-            builder.AddAttribute(101, "Model", (object)editPanel);
-            builder.AddAttribute(102, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, new Func<Task>(SaveEditPanel)));
+            builder.AddAttribute(101, "Model", editPanel);
+            builder.AddAttribute(102, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, SaveEditPanel));
             // The form's child content uses the editPanel field rather than the context. Because
             // of this, editPanel must be non-null whenever the form is built, which
             // BuildRenderTree checks.
@@ -304,7 +304,7 @@ namespace MiotoBlazorClient.Pages
             form.OpenElement(210, "button");
             form.AddAttribute(211, "type", "button");
             form.AddAttribute(212, "class", "btn btn-primary");
-            form.AddAttribute(213, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(SaveEditPanel)));
+            form.AddAttribute(213, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, SaveEditPanel));
             form.AddContent(214, "保存");
             form.CloseElement();
             // The link alone leaves a new panel's form up, since its URL is the list's already.
@@ -326,7 +326,7 @@ namespace MiotoBlazorClient.Pages
             builder.OpenElement(303, "button");
             builder.AddAttribute(304, "type", "button");
             builder.AddAttribute(305, "class", "btn btn-danger");
-            builder.AddAttribute(306, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(DeletePanel)));
+            builder.AddAttribute(306, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, DeletePanel));
             builder.AddContent(307, "削除");
             builder.CloseElement();
             builder.AddMarkupContent(308, "<a class=\"btn btn-secondary\" href=\"config/panellist/\">キャンセル</a>\r\n");
@@ -448,7 +448,7 @@ namespace MiotoBlazorClient.Pages
                         // current largest index.
                         index = editPanel.listMac2Index.Max(q => q.index) + 10;
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         index = 0;
                     }

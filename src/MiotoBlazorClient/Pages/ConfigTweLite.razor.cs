@@ -110,7 +110,7 @@ namespace MiotoBlazorClient.Pages
             status = Status.TWE_LIST;
             await this.UpdateConfig();
 
-            NavMgr.NavigateTo($"config/twe/");
+            NavMgr.NavigateTo("config/twe/");
         }
 
         protected async Task UpdateConfig()
@@ -155,7 +155,7 @@ namespace MiotoBlazorClient.Pages
                 return;
             }
 
-            NavMgr.NavigateTo($"config/twe/");
+            NavMgr.NavigateTo("config/twe/");
 
         }
 
