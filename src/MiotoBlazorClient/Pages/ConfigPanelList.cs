@@ -166,12 +166,12 @@ namespace MiotoBlazorClient.Pages
             {
                 foreach (var q in new string[] { "12px", "16px", "24px", "36px", "48px", "72px", "96px" })
                 {
-                    var dt = "";
+                    var defaultLabel = "";
                     // Marks 16px as the default size in the label only. The stored value is still
                     // the plain "16px" string.
                     if (q.CompareTo("16px") == 0)
                     {
-                        dt = "(標準)";
+                        defaultLabel = "(標準)";
                     }
                     options.OpenElement(127, "option");
                     options.AddAttribute(128, "value", q);
@@ -183,7 +183,7 @@ namespace MiotoBlazorClient.Pages
                     }
                     options.AddContent(130, q);
                     options.AddContent(131, " ");
-                    options.AddContent(132, dt);
+                    options.AddContent(132, defaultLabel);
                     options.CloseElement();
                 }
             }));
@@ -371,10 +371,9 @@ namespace MiotoBlazorClient.Pages
         {
             // The matches are copied to an array before removal, because removing items from the
             // list while enumerating the Where query would invalidate the enumerator.
-            var a = config.listCtPanel2Index.Where(q => q.panel.dtFirstTicks == editPanel.dtFirstTicks).ToArray();
-            foreach (var b in a)
+            foreach (var entry in config.listCtPanel2Index.Where(q => q.panel.dtFirstTicks == editPanel.dtFirstTicks).ToArray())
             {
-                config.listCtPanel2Index.Remove(b);
+                config.listCtPanel2Index.Remove(entry);
             }
             editPanel = null;
             status = Status.PANEL;
@@ -389,8 +388,7 @@ namespace MiotoBlazorClient.Pages
         {
             // A panel is matched by dtFirstTicks. No match means a new panel, which is appended.
             // Otherwise the stored entry's panel is replaced by the edited copy.
-            var c = config.listCtPanel2Index.Where(q => q.panel.dtFirstTicks == editPanel.dtFirstTicks).Count();
-            if (c == 0)
+            if (config.listCtPanel2Index.Where(q => q.panel.dtFirstTicks == editPanel.dtFirstTicks).Count() == 0)
             {
                 var index = 0L;
                 if (config.listCtPanel2Index.Count > 0)
@@ -458,10 +456,9 @@ namespace MiotoBlazorClient.Pages
                 {
                     // An explicit index only moves an existing entry; this branch never adds one.
                     // If the mac is not listed, nothing changes before the renumbering.
-                    var a = editPanel.listMac2Index.Where(q => q.mac == mac);
-                    foreach (var b in a)
+                    foreach (var item in editPanel.listMac2Index.Where(q => q.mac == mac))
                     {
-                        b.index = index;
+                        item.index = index;
                     }
                 }
             }
@@ -469,10 +466,9 @@ namespace MiotoBlazorClient.Pages
             {
                 // Materialized with ToArray for the same reason: Remove must not run while the
                 // list is being enumerated.
-                var a = editPanel.listMac2Index.Where(q => q.mac == mac).ToArray();
-                foreach (var b in a)
+                foreach (var item in editPanel.listMac2Index.Where(q => q.mac == mac).ToArray())
                 {
-                    editPanel.listMac2Index.Remove(b);
+                    editPanel.listMac2Index.Remove(item);
                 }
             }
             // Sorting and then renumbering in steps of 10 keeps the order gaps even, so the ±15
